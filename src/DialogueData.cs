@@ -34,6 +34,23 @@ public class AnimationAction
 }
 
 /// <summary>
+/// 1セリフ中に設定可能なオーディオ再生アクション
+/// </summary>
+[Serializable]
+public class AudioAction
+{
+    [Tooltip("対象AudioSourceのキー名（DialogueManagerに登録した名前）")]
+    public string audioSourceKey;
+
+    [Tooltip("再生するオーディオクリップ")]
+    public AudioClip audioClip;
+
+    [Tooltip("再生音量（0.0〜1.0）")]
+    [Range(0f, 1f)]
+    public float volume = 1f;
+}
+
+/// <summary>
 /// 1セリフ中に設定可能な画像変更アクション
 /// </summary>
 [Serializable]
