@@ -3,6 +3,25 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
+/// ベースキャラクターの選択肢データ（ボタン1つにつき1キャラクター）
+/// </summary>
+[System.Serializable]
+public class BaseCharacterOption
+{
+    [Tooltip("このキャラクターを選択するUIボタン")]
+    public Button button;
+
+    [Tooltip("このキャラクターを構成するオブジェクト（選択時のみ表示）")]
+    public GameObject[] characterObjects;
+
+    [Tooltip("初めて選択された時に適用するデフォルトプリセット（任意）")]
+    public CharacterDefaultPreset defaultPreset;
+
+    [Tooltip("キャラクターの名前（識別用）")]
+    public string optionName = "キャラクター";
+}
+
+/// <summary>
 /// ベースキャラクターを切り替えるスイッチャー
 /// ボタンでキャラクターを選択し、他のコントローラーにも通知する
 /// </summary>

@@ -3,25 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// ボーンの操作軸
-/// </summary>
-public enum BoneAxis
-{
-    X,  // X軸
-    Y,  // Y軸
-    Z   // Z軸
-}
-
-/// <summary>
-/// ボーンの操作種類
-/// </summary>
-public enum BoneOperationType
-{
-    Scale,      // スケール操作
-    Position    // 位置操作
-}
-
-/// <summary>
 /// 軸ごとのボーン設定
 /// </summary>
 [System.Serializable]
@@ -123,6 +104,9 @@ public class CharacterBoneController : MonoBehaviour
     // 子ボーンの初期localScale（逆スケール用）
     private Vector3[][][] initialChildScales;
 
+    // 子ボーンの逆スケール適用前のlocalScale（キャラクター切替で再記録しても累積しないように保持）
+    private Dictionary<Transform, Vector3> childScalesBeforeCounterScale = new Dictionary<Transform, Vector3>();
+
     private void Start()
     {
         if (sliderPairs == null || sliderPairs.Length == 0)
@@ -202,7 +186,10 @@ public class CharacterBoneController : MonoBehaviour
                             initialChildScales[i][j] = new Vector3[childCount];
                             for (int c = 0; c < childCount; c++)
                             {
-                                initialChildScales[i][j][c] = setting.bone.GetChild(c).localScale;
+                                // 最初に記録した（逆スケール適用前の）値を使い回す
+                                Transform child = setting.bone.GetChild(c);
+                                childScalesBeforeCounterScale.TryAdd(child, child.localScale);
+                                initialChildScales[i][j][c] = childScalesBeforeCounterScale[child];
                             }
                         }
                     }

@@ -3,6 +3,8 @@
 // and prints what changed.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using HSVPicker;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -83,7 +85,76 @@ static class Program
         }
         Console.WriteLine($"Scene now: {SceneManager.GetActiveScene().name}");
 
+        CharacterScreen();
+
         exitButton.onClick.Invoke();
         Console.WriteLine($"Exit clicked: quitting={Application.isQuitting}");
+    }
+
+    /// <summary>The character screen: two characters, a body slider, hair and outfit buttons, a colour picker.</summary>
+    static void CharacterScreen()
+    {
+        Console.WriteLine();
+        Console.WriteLine("Character screen");
+        var screen = Go("CharacterScreen");
+        screen.SetActive(false);
+        int[] both = { 0, 1 };
+        var characters = both.Select(c => Go("Character" + c, screen)).ToArray();
+        var bodies = characters.Select(c =>
+        {
+            var body = Go("Body", c).AddComponent<SkinnedMeshRenderer>();
+            body.sharedMesh = new Mesh();
+            body.sharedMesh.AddBlendShapeFrame("Bust", 100f, null, null, null);
+            return body;
+        }).ToArray();
+        var hairMaterial = new Material((Shader)null) { name = "Hair" };
+        var hairs = characters.Select(c => new[] { Go("ShortHair", c), Go("LongHair", c) }).ToArray();
+        foreach (var hair in hairs.SelectMany(h => h)) hair.AddComponent<SkinnedMeshRenderer>().sharedMaterials = new[] { hairMaterial };
+        var outfits = characters.Select(c => new[] { Go("Uniform", c), Go("Swimsuit", c) }).ToArray();
+        foreach (var outfit in outfits) outfit[1].SetActive(false);
+
+        var characterButtons = both.Select(c => Go("CharacterButton" + c, screen).AddComponent<Button>()).ToArray();
+        var bodySlider = Go("BustSlider", screen).AddComponent<Slider>();
+        var hairButtons = new[] { Go("ShortHairButton", screen).AddComponent<Button>(), Go("LongHairButton", screen).AddComponent<Button>() };
+        var outfitButtons = new[] { Go("UniformButton", screen).AddComponent<Button>(), Go("SwimsuitButton", screen).AddComponent<Button>() };
+        var hairPicker = Go("HairColorPicker", screen).AddComponent<ColorPicker>();
+
+        var hairSwitcher = Go("HairSwitcher", screen).AddComponent<HairSwitcher>().Set("hairOptions", both.Select(h => new HairOption
+        {
+            button = hairButtons[h],
+            characterHairObjects = both.Select(c => new CharacterHairObjectSet { hairObjects = new[] { hairs[c][h] } }).ToArray(),
+        }).ToArray());
+        var hairColor = Go("HairColor", screen).AddComponent<HairColorChanger>().Set("colorPicker", hairPicker).Set("hairSwitcher", hairSwitcher);
+        var body = Go("Body", screen).AddComponent<BodyBlendShapeController>().Set("sliderPairs", new[]
+        {
+            new BlendShapeSliderPair { slider = bodySlider, blendShapeName = "Bust", characterRenderers = both.Select(c => new CharacterRendererSet { renderers = new[] { bodies[c] } }).ToArray() },
+        });
+        var clothing = Go("Clothing", screen).AddComponent<ClothingSwitcher>().Set("clothingPairs", both.Select(o => new ClothingButtonPair
+        {
+            selectButton = outfitButtons[o],
+            characterClothingObjects = both.Select(c => new CharacterClothingObjectSet { clothingObjects = new List<GameObject> { outfits[c][o] } }).ToArray(),
+        }).ToList());
+        Go("Switcher", screen).AddComponent<BaseCharacterSwitcher>()
+            .Set("characterOptions", both.Select(c => new BaseCharacterOption { button = characterButtons[c], characterObjects = new[] { characters[c] }, optionName = "Character" + c }).ToArray())
+            .Set("hairSwitcher", hairSwitcher).Set("hairColorChanger", hairColor).Set("bodyBlendShapeController", body).Set("clothingSwitcher", clothing);
+
+        screen.SetActive(true);
+        Host.Step(2, 1f / 60f);
+        string Active() => string.Join(", ", characters.Where(c => c.activeSelf)
+            .SelectMany(c => c.GetComponentsInChildren<Transform>().Where(t => t.parent == c.transform && t.name != "Body").Select(t => c.name + "/" + t.name)));
+        void Print(string action) => Console.WriteLine($"{action}: bust weights=[{bodies[0].GetBlendShapeWeight(0):F0}, {bodies[1].GetBlendShapeWeight(0):F0}], shown=[{Active()}], hair colour={hairPicker.CurrentColor}");
+
+        Print("Start");
+        bodySlider.value = 0.6f;
+        Print("Bust slider to 0.6");
+        hairButtons[1].onClick.Invoke();
+        hairPicker.CurrentColor = new Color(0.8f, 0.3f, 0.1f);
+        Print("Long hair, auburn colour");
+        outfitButtons[1].onClick.Invoke();
+        Print("Swimsuit");
+        characterButtons[1].onClick.Invoke();
+        Print("Character 1");
+        characterButtons[0].onClick.Invoke();
+        Print("Back to character 0");
     }
 }
