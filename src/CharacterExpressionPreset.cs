@@ -14,18 +14,6 @@ public class FacialExpressionPreset : ScriptableObject
 }
 
 /// <summary>
-/// BlendShapeの操作モードを定義する（Additive = base値に加算、Override = base値を上書き（weightで補間)）
-/// </summary>
-public enum BlendShapeBlendMode
-{
-    /// <summary>
-    /// The final weight is clamped to 0-100 after both modes are composed.
-    /// </summary>
-    Additive,  // base値に加算
-    Override   // base値を上書き（weightで補間）
-}
-
-/// <summary>
 /// 1つのBlendShapeに対する変化量の定義
 /// </summary>
 [System.Serializable]
