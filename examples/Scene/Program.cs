@@ -134,9 +134,30 @@ static class Program
             selectButton = outfitButtons[o],
             characterClothingObjects = both.Select(c => new CharacterClothingObjectSet { clothingObjects = new List<GameObject> { outfits[c][o] } }).ToArray(),
         }).ToList());
-        Go("Switcher", screen).AddComponent<BaseCharacterSwitcher>()
+        var switcher = Go("Switcher", screen).AddComponent<BaseCharacterSwitcher>()
             .Set("characterOptions", both.Select(c => new BaseCharacterOption { button = characterButtons[c], characterObjects = new[] { characters[c] }, optionName = "Character" + c }).ToArray())
             .Set("hairSwitcher", hairSwitcher).Set("hairColorChanger", hairColor).Set("bodyBlendShapeController", body).Set("clothingSwitcher", clothing);
+
+
+        // Presets: save button, name panel, the slot list and the load panel.
+        Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "scene-example-" + Guid.NewGuid().ToString("N"));
+        var assets = Go("Assets");
+        assets.SetActive(false);
+        var slotPrefab = Go("Slot", assets);
+        slotPrefab.AddComponent<Button>();
+        slotPrefab.AddComponent<Image>();
+        Go("Name", slotPrefab).AddComponent<TMPro.TextMeshProUGUI>();
+        var saveButton = Go("SaveButton", screen).AddComponent<Button>();
+        var nameField = Go("NameField", screen).AddComponent<TMPro.TMP_InputField>();
+        var confirmSave = Go("ConfirmSaveButton", screen).AddComponent<Button>();
+        var slotList = Go("SlotList", screen);
+        var loadButton = Go("LoadButton", screen).AddComponent<Button>();
+        Go("Presets", screen).AddComponent<CharacterPresetManager>()
+            .Set("baseCharacterSwitcher", switcher).Set("bodyBlendShapeController", body).Set("hairSwitcher", hairSwitcher)
+            .Set("hairColorChanger", hairColor).Set("clothingSwitcher", clothing).Set("saveButtons", new[] { saveButton })
+            .Set("nameInputPanel", Go("NamePanel", screen)).Set("nameInputField", nameField).Set("confirmSaveButton", confirmSave)
+            .Set("captureCamera", Go("CaptureCamera", screen).AddComponent<Camera>()).Set("scrollViewContent", slotList.transform)
+            .Set("slotPrefab", slotPrefab).Set("loadConfirmPanel", Go("LoadPanel", screen)).Set("loadButton", loadButton);
 
         screen.SetActive(true);
         Host.Step(2, 1f / 60f);
@@ -156,5 +177,17 @@ static class Program
         Print("Character 1");
         characterButtons[0].onClick.Invoke();
         Print("Back to character 0");
+
+        saveButton.onClick.Invoke();
+        nameField.text = "Mio";
+        confirmSave.onClick.Invoke();
+        Console.WriteLine($"Saved as 'Mio': files=[{string.Join(", ", System.IO.Directory.GetFiles(Application.persistentDataPath).Select(System.IO.Path.GetFileName).OrderBy(f => f))}]");
+        characterButtons[1].onClick.Invoke();
+        bodySlider.value = 0.1f;
+        Print("Changed to character 1, bust 0.1");
+        slotList.transform.GetChild(0).GetComponent<Button>().onClick.Invoke();
+        loadButton.onClick.Invoke();
+        Print("Loaded 'Mio'");
+        System.IO.Directory.Delete(Application.persistentDataPath, true);
     }
 }

@@ -76,7 +76,14 @@ namespace UnityEngine
 
     public static class Application
     {
-        public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "Assembly-CSharp");
+        private static string dataPath = Path.Combine(Path.GetTempPath(), "Assembly-CSharp");
+
+        /// <summary>A folder on this machine, made on first use as Unity's always exists; the host may point it elsewhere.</summary>
+        public static string persistentDataPath
+        {
+            get => Directory.CreateDirectory(dataPath).FullName;
+            set => dataPath = value;
+        }
         public static bool isQuitting { get; internal set; }
         public static bool isPlaying => true;
         public static void Quit() => isQuitting = true;
