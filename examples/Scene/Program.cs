@@ -159,6 +159,27 @@ static class Program
             .Set("captureCamera", Go("CaptureCamera", screen).AddComponent<Camera>()).Set("scrollViewContent", slotList.transform)
             .Set("slotPrefab", slotPrefab).Set("loadConfirmPanel", Go("LoadPanel", screen)).Set("loadButton", loadButton);
 
+        // Postures: an Animator per character, a posture button, and where each posture puts the character.
+        var animators = characters.Select(c =>
+        {
+            var animator = c.AddComponent<Animator>();
+            animator.runtimeAnimatorController = new AnimatorController().AddParameter("PostureIndex", AnimatorControllerParameterType.Int).AddState("Stand/Idle").AddState("Sit/Idle");
+            return animator;
+        }).ToArray();
+        var sitButton = Go("SitButton", screen).AddComponent<Button>();
+        var posture = Go("Posture", screen).AddComponent<PostureActionControllerMultiCharacter>();
+        var positions = Go("PosturePositions", screen).AddComponent<PosturePositionControllerMultiCharacter>().Set("baseCharacterSwitcher", switcher)
+            .Set("positionSettings", both.SelectMany(c => both.Select(p =>
+            {
+                var target = Go($"Posture{p}Target{c}", screen).transform;
+                target.position = new Vector3(c * 2, 0, p * 0.5f);
+                return new CharacterPosturePositionSetting { characterIndex = c, postureIndex = p, characterObjectPositions = new[] { new CharacterObjectPositionPair { characterTransform = characters[c].transform, targetPosition = target } } };
+            })).ToArray());
+        posture.Set("baseCharacterSwitcher", switcher).Set("posturePositionController", positions)
+            .Set("characterAnimators", both.Select(c => new CharacterAnimatorPair { characterIndex = c, animator = animators[c] }).ToArray())
+            .Set("postureButtonPairs", new[] { new PostureButtonPair { button = sitButton, postureIndex = 1 } })
+            .Set("postureIdleStates", new[] { new PostureIdleStatePair { postureIndex = 0, idleStateName = "Stand/Idle" }, new PostureIdleStatePair { postureIndex = 1, idleStateName = "Sit/Idle" } });
+
         screen.SetActive(true);
         Host.Step(2, 1f / 60f);
         string Active() => string.Join(", ", characters.Where(c => c.activeSelf)
@@ -189,5 +210,9 @@ static class Program
         loadButton.onClick.Invoke();
         Print("Loaded 'Mio'");
         System.IO.Directory.Delete(Application.persistentDataPath, true);
+
+        Console.WriteLine($"Before sitting: state={animators[0].CurrentStateName}, PostureIndex={animators[0].GetInteger("PostureIndex")}, character 0 at {characters[0].transform.position}");
+        sitButton.onClick.Invoke();
+        Console.WriteLine($"Sit clicked: state={animators[0].CurrentStateName}, PostureIndex={animators[0].GetInteger("PostureIndex")}, character 0 at {characters[0].transform.position}");
     }
 }
