@@ -2,6 +2,38 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
+/// ボタンと表示/非表示オブジェクトのペア
+/// </summary>
+[System.Serializable]
+public class UIButtonObjectPair
+{
+    [Tooltip("ペアの名前（識別用）")]
+    public string pairName = "ボタン";
+
+    [Tooltip("このペアを発火させるボタン（複数設定可）")]
+    public Button[] buttons;
+
+    [Tooltip("このボタンを押した時に表示/非表示を切り替えるオブジェクト（複数可）")]
+    public GameObject[] targetObjects;
+
+    [Tooltip("trueなら表示、falseなら非表示")]
+    public bool showObjects = true;
+}
+
+/// <summary>
+/// キャラクター別UI/オブジェクト設定
+/// </summary>
+[System.Serializable]
+public class CharacterUIObjectSetting
+{
+    [Tooltip("対象キャラクターのインデックス（BaseCharacterSwitcherのインデックス）")]
+    public int characterIndex;
+
+    [Tooltip("このキャラクター用のボタン・オブジェクトのペアリスト")]
+    public UIButtonObjectPair[] buttonObjectPairs;
+}
+
+/// <summary>
 /// Each button-object pair acts only while its owning character is the one currently selected;
 /// leaving that character hides all of its targets again.
 /// </summary>
