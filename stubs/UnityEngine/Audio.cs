@@ -4,17 +4,13 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class AudioClip : Object
-    {
-        public float length { get; set; } = 1f;
-    }
+    public class AudioClip : Object { }
 
     public class AudioSource : Behaviour
     {
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
         public bool mute { get; set; }
-        public bool loop { get; set; }
         public bool isPlaying { get; private set; }
         /// <summary>Every clip started on this source, in order (Play and PlayOneShot).</summary>
         public List<AudioClip> Played { get; } = new List<AudioClip>();
@@ -31,8 +27,6 @@ namespace UnityEngine
         {
             if (oneShot != null) Played.Add(oneShot);
         }
-
-        public void PlayOneShot(AudioClip oneShot, float volumeScale) => PlayOneShot(oneShot);
     }
 }
 

@@ -34,8 +34,6 @@ namespace UnityEngine
             else obj.destroyed = true;
         }
 
-        public static void DestroyImmediate(Object obj) => Destroy(obj);
-
         public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, false);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
 
@@ -198,16 +196,6 @@ namespace UnityEngine
             foreach (var c in coroutines.ToArray()) StopCoroutine(c);
         }
 
-        public void Invoke(string methodName, float time) =>
-            StartCoroutine(Delayed(methodName, time));
-
-        private IEnumerator Delayed(string methodName, float time)
-        {
-            yield return new WaitForSeconds(time);
-            Lifecycle.Call(this, methodName);
-        }
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     /// <summary>A data asset; the host makes it with CreateInstance and fills its fields.</summary>

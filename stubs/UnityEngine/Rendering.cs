@@ -10,10 +10,8 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public class Shader : Object
-    {
-        public static int PropertyToID(string name) => Animator.StringToHash(name);
-    }
+
+    public class Shader : Object { }
 
     public class Material : Object
     {
@@ -26,14 +24,11 @@ namespace UnityEngine
         }
 
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
         public bool HasProperty(string name) => properties.ContainsKey(name);
         public void SetColor(string name, Color value) => properties[name] = value;
         public Color GetColor(string name) => properties.TryGetValue(name, out var v) && v is Color c ? c : Color.clear;
         public void SetTexture(string name, Texture value) => properties[name] = value;
         public Texture GetTexture(string name) => properties.TryGetValue(name, out var v) ? v as Texture : null;
-        public void SetFloat(string name, float value) => properties[name] = value;
-        public float GetFloat(string name) => properties.TryGetValue(name, out var v) && v is float f ? f : 0f;
     }
 
     public class Renderer : Component
@@ -75,8 +70,6 @@ namespace UnityEngine
             set { shared = new[] { value }; instanced = true; }
         }
     }
-
-    public class MeshRenderer : Renderer { }
 
     public class SkinnedMeshRenderer : Renderer
     {
@@ -129,8 +122,6 @@ namespace UnityEngine
             pixels = new Color[width * height];
         }
 
-        public Color GetPixel(int x, int y) => pixels[y * width + x];
-        public void SetPixel(int x, int y, Color color) => pixels[y * width + x] = color;
 
         /// <summary>Copies pixels from the active RenderTexture.</summary>
         public void ReadPixels(Rect source, int destX, int destY)
@@ -213,7 +204,6 @@ namespace UnityEngine
         /// <summary>The first enabled camera tagged "MainCamera".</summary>
         public static Camera main => Lifecycle.cameras.FirstOrDefault(c => c != null && c.isActiveAndEnabled && c.CompareTag("MainCamera"));
         public RenderTexture targetTexture { get; set; }
-        public float fieldOfView { get; set; } = 60f;
         public Camera() { Lifecycle.cameras.Add(this); }
 
         /// <summary>Nothing is drawn: the target is filled with blank pixels.</summary>

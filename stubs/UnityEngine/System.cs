@@ -85,7 +85,6 @@ namespace UnityEngine
             set => dataPath = value;
         }
         public static bool isQuitting { get; internal set; }
-        public static bool isPlaying => true;
         public static void Quit() => isQuitting = true;
     }
 
@@ -95,13 +94,8 @@ namespace UnityEngine
         internal static readonly Dictionary<string, object> values = new Dictionary<string, object>();
         public static void SetFloat(string key, float value) => values[key] = value;
         public static float GetFloat(string key, float defaultValue = 0f) => values.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
-        public static void SetInt(string key, int value) => values[key] = value;
-        public static int GetInt(string key, int defaultValue = 0) => values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-        public static void SetString(string key, string value) => values[key] = value;
-        public static string GetString(string key, string defaultValue = "") => values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
         public static bool HasKey(string key) => values.ContainsKey(key);
         public static void DeleteKey(string key) => values.Remove(key);
-        public static void DeleteAll() => values.Clear();
         public static void Save() { }
     }
 
@@ -144,7 +138,6 @@ namespace UnityEngine
     {
         internal static readonly HashSet<KeyCode> pressed = new HashSet<KeyCode>();
         public static bool GetKeyDown(KeyCode key) => pressed.Contains(key);
-        public static bool GetKey(KeyCode key) => pressed.Contains(key);
     }
 }
 
@@ -155,8 +148,6 @@ namespace UnityEngine.SceneManagement
         public string name { get; internal set; }
     }
 
-    public enum LoadSceneMode { Single, Additive }
-
     /// <summary>No scenes are written: loading switches the active scene's name.</summary>
     public static class SceneManager
     {
@@ -164,7 +155,6 @@ namespace UnityEngine.SceneManagement
         internal static readonly List<(AsyncOperation op, string name)> loads = new List<(AsyncOperation, string)>();
 
         public static Scene GetActiveScene() => new Scene { name = active };
-        public static void LoadScene(string sceneName) => active = sceneName;
 
         /// <summary>Progress rises over a few frames and stops at 0.9 until allowSceneActivation.</summary>
         public static AsyncOperation LoadSceneAsync(string sceneName)

@@ -20,7 +20,6 @@ namespace TMPro
         [System.Serializable] public class SubmitEvent : UnityEvent<string> { }
         private string textValue = "";
         public SubmitEvent onValueChanged { get; set; } = new SubmitEvent();
-        public int characterLimit { get; set; }
 
         public string text
         {

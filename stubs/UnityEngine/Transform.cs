@@ -21,18 +21,10 @@ namespace UnityEngine
             set => SetParent(value, true);
         }
 
-        public Transform root => parentValue == null ? this : parentValue.root;
         public int childCount => Children.Count;
         public Transform GetChild(int index) => Children[index];
         public IEnumerator GetEnumerator() => new List<Transform>(Children).GetEnumerator();
-        public int GetSiblingIndex() => parentValue == null ? 0 : parentValue.Children.IndexOf(this);
 
-        public void SetAsLastSibling()
-        {
-            if (parentValue == null) return;
-            parentValue.Children.Remove(this);
-            parentValue.Children.Add(this);
-        }
 
         public void SetParent(Transform newParent) => SetParent(newParent, true);
 
@@ -99,20 +91,7 @@ namespace UnityEngine
             return new Vector3(Div(p.x, localScale.x), Div(p.y, localScale.y), Div(p.z, localScale.z));
         }
 
-        public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
-        public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
 
-        public void Translate(Vector3 translation, Space relativeTo = Space.Self) =>
-            position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
-
-        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
-        {
-            Quaternion q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self) localRotation = localRotation * q;
-            else rotation = q * rotation;
-        }
-
-        public void Rotate(float x, float y, float z, Space relativeTo = Space.Self) => Rotate(new Vector3(x, y, z), relativeTo);
 
         public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
         {
@@ -121,15 +100,7 @@ namespace UnityEngine
             else rotation = q * rotation;
         }
 
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            Quaternion q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
-        }
 
-        public void LookAt(Vector3 worldPosition) => rotation = Quaternion.LookRotation(worldPosition - position);
-        public void LookAt(Transform target) => LookAt(target.position);
 
         /// <summary>Finds a descendant by a slash-separated path of names.</summary>
         public Transform Find(string path)
@@ -145,14 +116,6 @@ namespace UnityEngine
             return current;
         }
 
-        public bool IsChildOf(Transform other) => this == other || (parentValue != null && parentValue.IsChildOf(other));
-
-        internal IEnumerable<Transform> SelfAndDescendants()
-        {
-            yield return this;
-            foreach (var child in Children.ToArray())
-                foreach (var t in child.SelfAndDescendants()) yield return t;
-        }
 
         public new T GetComponentInChildren<T>(bool includeInactive = false)
         {

@@ -51,12 +51,7 @@ namespace AssemblyCSharp.Tests
         public readonly CameraPositionController cameraPosition;
         private readonly GameObject root;
 
-        private GameObject Go(string name, GameObject parent = null)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent((parent ?? root).transform, false);
-            return go;
-        }
+        private GameObject Go(string name, GameObject parent = null) => SceneTest.Child(name, parent ?? root);
 
         private T Add<T>(string name, GameObject parent = null) where T : Component => Go(name, parent).AddComponent<T>();
 

@@ -87,6 +87,18 @@ namespace AssemblyCSharp.Tests
         }
 
         [Fact]
+        public void EmptyDialogueIsRefusedAndTheRunningOneGoesOn()
+        {
+            Build(false);
+            Play();
+            start.onClick.Invoke();
+            manager.StartDialogue(ScriptableObject.CreateInstance<DialogueData>());
+            Assert.Same(data, manager.CurrentDialogue);
+            Assert.Equal("first", text.text);
+            Assert.Contains(Debug.Lines, l => l.StartsWith("Warning: [DialogueManager]"));
+        }
+
+        [Fact]
         public void DialogueSetToStartOnAwakeBeginsAtStart()
         {
             Build(true);

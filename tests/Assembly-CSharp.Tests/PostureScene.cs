@@ -34,12 +34,7 @@ namespace AssemblyCSharp.Tests
         public readonly ClothingBlendShapeController clothingShapes;
         private readonly GameObject root;
 
-        private GameObject Go(string name, GameObject parent = null)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent((parent ?? root).transform, false);
-            return go;
-        }
+        private GameObject Go(string name, GameObject parent = null) => SceneTest.Child(name, parent ?? root);
 
         public static AnimatorController Controller(params string[] states)
         {

@@ -183,6 +183,18 @@ namespace AssemblyCSharp.Tests
         }
 
         [Fact]
+        public void LoadingAMissingSlotWarnsAndChangesNothing()
+        {
+            Build();
+            Play(3);
+            s.bodySlider.value = 0.4f;
+            manager.Load(5);
+            Assert.Equal(0, s.switcher.CurrentIndex);
+            Assert.Equal(0.4f, s.bodySlider.value);
+            Assert.Contains(Debug.Lines, l => l.StartsWith("Warning: [CharacterPresetManager]"));
+        }
+
+        [Fact]
         public void DeveloperPresetLoadsTheSameWay()
         {
             Build();

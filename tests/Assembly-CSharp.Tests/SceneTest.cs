@@ -26,12 +26,15 @@ namespace AssemblyCSharp.Tests
             root.SetActive(false);
         }
 
-        protected GameObject Go(string name, GameObject parent = null)
+        /// <summary>A new object under the parent, as the scene file places it.</summary>
+        internal static GameObject Child(string name, GameObject parent)
         {
             var go = new GameObject(name);
-            go.transform.SetParent((parent ?? root).transform, false);
+            go.transform.SetParent(parent.transform, false);
             return go;
         }
+
+        protected GameObject Go(string name, GameObject parent = null) => Child(name, parent ?? root);
 
         protected T Add<T>(string name = null, GameObject parent = null) where T : Component =>
             Go(name ?? typeof(T).Name, parent).AddComponent<T>();

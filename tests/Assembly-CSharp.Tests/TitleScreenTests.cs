@@ -86,6 +86,19 @@ namespace AssemblyCSharp.Tests
         }
 
         [Fact]
+        public void SecondTransitionWhileLoadingIsRejected()
+        {
+            var manager = Add<SceneTransitionManager>();
+            Play();
+            manager.StartTransition("Dressing");
+            manager.StartTransition("Title2");
+            Assert.Contains(Debug.Lines, l => l.StartsWith("Warning: [SceneTransitionManager]"));
+            Host.Step(20, 0.1f);
+            Assert.Equal("Dressing", SceneManager.GetActiveScene().name);
+            Assert.False(manager.IsTransitioning);
+        }
+
+        [Fact]
         public void ExitButtonQuits()
         {
             var exit = Button();
