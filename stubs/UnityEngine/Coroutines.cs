@@ -34,12 +34,10 @@ namespace UnityEngine
         private float waitUntil;
         private int yieldFrame;
         internal bool isDone;
-        internal IEnumerator Root { get; }
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             this.owner = owner;
-            Root = routine;
             stack.Push(routine);
         }
 

@@ -133,12 +133,8 @@ namespace UnityEngine
         public new string name { get => owner.name; set => owner.name = value; }
 
         public T GetComponent<T>() => owner.GetComponent<T>();
-        public Component GetComponent(Type type) => owner.GetComponent(type);
-        public T[] GetComponents<T>() => owner.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => owner.transform.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => owner.transform.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>(bool includeInactive = false) => owner.transform.GetComponentInParent<T>(includeInactive);
-        public bool CompareTag(string value) => owner.tag == value;
 
         internal void DestroyComponent(bool detach = true)
         {
@@ -186,16 +182,10 @@ namespace UnityEngine
             coroutines.Remove(coroutine);
         }
 
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (var c in coroutines.Where(c => c.Root == routine).ToArray()) StopCoroutine(c);
-        }
-
         public void StopAllCoroutines()
         {
             foreach (var c in coroutines.ToArray()) StopCoroutine(c);
         }
-
     }
 
     /// <summary>A data asset; the host makes it with CreateInstance and fills its fields.</summary>

@@ -61,13 +61,11 @@ namespace UnityEngine
                 }
                 return (Material[])shared.Clone();
             }
-            set { shared = (Material[])value.Clone(); instanced = true; }
         }
 
         public Material material
         {
             get { var m = materials; return m.Length > 0 ? m[0] : null; }
-            set { shared = new[] { value }; instanced = true; }
         }
     }
 
@@ -202,7 +200,7 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         /// <summary>The first enabled camera tagged "MainCamera".</summary>
-        public static Camera main => Lifecycle.cameras.FirstOrDefault(c => c != null && c.isActiveAndEnabled && c.CompareTag("MainCamera"));
+        public static Camera main => Lifecycle.cameras.FirstOrDefault(c => c != null && c.isActiveAndEnabled && c.gameObject.CompareTag("MainCamera"));
         public RenderTexture targetTexture { get; set; }
         public Camera() { Lifecycle.cameras.Add(this); }
 

@@ -137,7 +137,7 @@ namespace UnityEngine
             foreach (var child in t.Children) Collect(child, includeInactive, result);
         }
 
-        public new T GetComponentInParent<T>(bool includeInactive = false)
+        public T GetComponentInParent<T>(bool includeInactive = false)
         {
             for (var t = this; t != null; t = t.parentValue)
             {
