@@ -294,6 +294,7 @@ public class ClothingSwitcher : MonoBehaviour
 
         // 新しいキャラクターに切り替え
         currentCharacterIndex = characterIndex;
+        HideAllClothingForCharacter(currentCharacterIndex);
 
         // 新しいキャラクターの記憶から服選択を復元
         if (perCharacterClothingIndex.TryGetValue(characterIndex, out int savedIndex))

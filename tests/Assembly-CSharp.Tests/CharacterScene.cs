@@ -91,7 +91,6 @@ namespace AssemblyCSharp.Tests
                     hairs[c, h].AddComponent<SkinnedMeshRenderer>().sharedMaterials = new[] { hairMaterial };
                     outfits[c, h] = Go("Outfit" + h, character);
                 }
-                outfits[c, 1].SetActive(false);
                 outfitParts[c] = Go("Ribbon", outfits[c, 0]);
                 eyes[c] = Add<SkinnedMeshRenderer>("Eyes", character);
                 eyes[c].sharedMaterial = eyeMaterial;
