@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -25,6 +26,18 @@ public class BaseCharacterDefaultExpressionController : MonoBehaviour
     [Header("キャラクター別設定")]
     [Tooltip("キャラクターごとの表情コントローラーとデフォルト表情")]
     [SerializeField] private CharacterDefaultExpressionSetting[] characterSettings;
+
+    private void Start()
+    {
+        if (characterSettings == null) return;
+
+        // デフォルト表情のBlendShape名を登録（表情解除・切替後もbase値へ戻すため）
+        foreach (var setting in characterSettings)
+        {
+            if (setting?.expressionController == null || setting.defaultPreset?.deltas == null) continue;
+            setting.expressionController.RegisterManagedBlendShapes(setting.defaultPreset.deltas.Where(d => d != null).Select(d => d.blendShapeName));
+        }
+    }
 
     /// <summary>
     /// 指定キャラクターのデフォルト表情を適用する（未設定なら表情を解除）

@@ -88,22 +88,31 @@ namespace AssemblyCSharp.Tests
         }
 
         [Fact]
-        public void DefaultExpressionAppliesPresetOrClears()
+        public void DefaultExpressionAppliesPresetOrClearsBackToBase()
         {
             var defaults = Add<BaseCharacterDefaultExpressionController>().Set("characterSettings", new[]
             {
                 new CharacterDefaultExpressionSetting { characterIndex = 0, expressionController = controllers[0], defaultPreset = happy },
-                new CharacterDefaultExpressionSetting { characterIndex = 1, expressionController = controllers[1] },
+                new CharacterDefaultExpressionSetting { characterIndex = 1, expressionController = controllers[0] },
             });
             Play(2);
-            controllers[1].SetExpressionImmediate(happy);
 
             defaults.ApplyDefaultExpressionForCharacter(0);
-            defaults.ApplyDefaultExpressionForCharacter(1);
             Host.Step();
             Assert.Same(happy, controllers[0].CurrentPreset);
             Assert.Equal(100f, Smile);
-            Assert.Null(controllers[1].CurrentPreset);
+            Assert.Equal(80f, Angry);
+
+            defaults.ApplyDefaultExpressionForCharacter(1);
+            Host.Step();
+            Assert.Null(controllers[0].CurrentPreset);
+            Assert.Equal(20f, Smile);
+            Assert.Equal(0f, Angry);
+
+            defaults.ApplyDefaultExpressionForCharacter(0);
+            controllers[0].SetExpression(ScriptableObject.CreateInstance<FacialExpressionPreset>(), 0.3f);
+            Host.Step(5, 0.1f);
+            Assert.Equal(0f, Angry);
         }
     }
 }
