@@ -69,7 +69,7 @@ public class PostureTransitionCoordinator : MonoBehaviour
     private System.Collections.IEnumerator RunTransitionRoutine(Action midAction)
     {
         // フェードアウト
-        var fadeOut = screenFader.FadeOut(fadeOutDuration);
+        var fadeOut = screenFader.FadeOut(fadeOutDuration > 0f ? fadeOutDuration : -1f);
         // FadeOut returns a Coroutine even for zero duration; the null check only guards a fader
         // that returns none.
         if (fadeOut != null) yield return fadeOut;
@@ -93,7 +93,7 @@ public class PostureTransitionCoordinator : MonoBehaviour
         }
 
         // フェードイン
-        var fadeIn = screenFader.FadeIn(fadeInDuration);
+        var fadeIn = screenFader.FadeIn(fadeInDuration > 0f ? fadeInDuration : -1f);
         if (fadeIn != null) yield return fadeIn;
 
         // Cleared before the completed event so a listener can start a new transition from inside

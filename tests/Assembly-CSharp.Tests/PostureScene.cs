@@ -28,6 +28,7 @@ namespace AssemblyCSharp.Tests
         public readonly Button[] postureButtons = new Button[Postures];
         public readonly Button actionButton, cameraResetButton;
         public readonly ScreenFader fader;
+        public readonly PostureTransitionCoordinator coordinator;
         public readonly PostureActionControllerMultiCharacter posture;
         public readonly PosturePositionControllerMultiCharacter positions;
         public readonly PairCharacterController companion;
@@ -86,7 +87,7 @@ namespace AssemblyCSharp.Tests
             actionButton = Go("ActionButton").AddComponent<Button>();
             cameraResetButton = Go("CameraResetButton").AddComponent<Button>();
             fader = Go("Fader").AddComponent<ScreenFader>();
-            var coordinator = Go("Coordinator").AddComponent<PostureTransitionCoordinator>().Set("screenFader", fader);
+            coordinator = Go("Coordinator").AddComponent<PostureTransitionCoordinator>().Set("screenFader", fader);
 
             posture = Go("Posture").AddComponent<PostureActionControllerMultiCharacter>();
             positions = Go("Positions").AddComponent<PosturePositionControllerMultiCharacter>()

@@ -43,6 +43,19 @@ namespace AssemblyCSharp.Tests
         }
 
         [Fact]
+        public void CoordinatorFadeTimeZeroTakesFaderDefault()
+        {
+            Build();
+            p.coordinator.Set("fadeOutDuration", 0f).Set("fadeInDuration", 0f);
+            Play(2);
+            p.postureButtons[1].onClick.Invoke();
+            Host.Step(0.05f);
+            // The fade starts within the click with the last frame's time (1/60 s), then one 0.05 s
+            // frame, over the fader's default 0.2 s.
+            Assert.Equal((1f / 60f + 0.05f) / 0.2f, p.fader.CurrentAlpha, 3);
+        }
+
+        [Fact]
         public void WithoutCoordinatorPostureChangesAtOnceAndActionsFire()
         {
             Build(withCoordinator: false);
