@@ -125,7 +125,7 @@ namespace UnityEngine
         public static string ToJson(object obj, bool prettyPrint) =>
             obj == null ? "" : JsonSerializer.Serialize(obj, obj.GetType(), new JsonSerializerOptions(options) { WriteIndented = prettyPrint });
 
-        public static T FromJson<T>(string json) => (T)JsonSerializer.Deserialize(json, typeof(T), options);
+        public static T FromJson<T>(string json) => string.IsNullOrEmpty(json) ? default : (T)JsonSerializer.Deserialize(json, typeof(T), options);
     }
 
     public enum KeyCode { None, Escape = 27, Space = 32, Return = 13, F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12 }

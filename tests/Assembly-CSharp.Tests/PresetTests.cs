@@ -134,12 +134,14 @@ namespace AssemblyCSharp.Tests
         }
 
         [Fact]
-        public void StartListsDeveloperPresetsThenSavedSlots()
+        public void StartListsDeveloperPresetsThenSavedSlotsAnEmptyOneWithNoName()
         {
             Build();
             Play(3);
             SaveAs("A");
             SaveAs("B");
+            SaveAs("C");
+            File.WriteAllText(manager.GetSaveFilePath(1), "");
             string folder = Application.persistentDataPath;
 
             Host.Reset();
@@ -147,8 +149,12 @@ namespace AssemblyCSharp.Tests
             Application.persistentDataPath = folder;
             restarted.Build();
             restarted.Play(3);
-            Assert.Equal(new[] { "Dev", "A", "B" }, Enumerable.Range(0, restarted.content.transform.childCount).Select(restarted.SlotName));
-            Assert.NotNull(restarted.Slot(2).GetComponent<Image>().sprite);
+            Assert.Equal(new[] { "Dev", "A", "", "C" }, Enumerable.Range(0, restarted.content.transform.childCount).Select(restarted.SlotName));
+            Assert.NotNull(restarted.Slot(3).GetComponent<Image>().sprite);
+
+            restarted.s.bodySlider.value = 0.4f;
+            restarted.manager.Load(1);
+            Assert.Equal(0.4f, restarted.s.bodySlider.value);
         }
 
         [Fact]
