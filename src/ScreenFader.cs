@@ -83,8 +83,10 @@ public class ScreenFader : MonoBehaviour
         // A new fade cancels the running one and starts from the current alpha, so reversing
         // mid-fade does not jump.
         StopCurrentCoroutine();
-        currentFadeCoroutine = StartCoroutine(FadeRoutine(targetAlpha, duration));
-        return currentFadeCoroutine;
+        Coroutine fade = StartCoroutine(FadeRoutine(targetAlpha, duration));
+        // A fade of length 0 has already ended inside StartCoroutine, so it is not kept as running.
+        currentFadeCoroutine = duration > 0f ? fade : null;
+        return fade;
     }
 
     private IEnumerator FadeRoutine(float targetAlpha, float duration)
@@ -98,9 +100,6 @@ public class ScreenFader : MonoBehaviour
         {
             canvasGroup.alpha = targetAlpha;
             UpdateRaycastBlocking();
-            // Cleared here as well as at the end, so IsFading becomes false as soon as the fade
-            // completes.
-            currentFadeCoroutine = null;
             yield break;
         }
 

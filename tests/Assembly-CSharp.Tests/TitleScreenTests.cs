@@ -130,6 +130,10 @@ namespace AssemblyCSharp.Tests
             Assert.Equal(0f, group.alpha);
             Assert.False(group.blocksRaycasts);
             Assert.True(group.interactable);
+
+            fader.FadeOut(0f);
+            Assert.Equal(1f, group.alpha);
+            Assert.False(fader.IsFading);
         }
     }
 }
