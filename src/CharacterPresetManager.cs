@@ -106,8 +106,8 @@ public class CharacterPresetManager : MonoBehaviour
     [SerializeField] private AudioClip saveSuccessClip;
 
     /// <summary>
-    /// This is the next index to try when saving. After Start it equals the number of files found
-    /// in a row from slot 0.
+    /// This is the next index to try when saving. After Start it is one past the highest slot
+    /// number among the save files found.
     /// </summary>
     private int nextSlotIndex = 0;
     public int SaveCount => nextSlotIndex;
@@ -120,13 +120,13 @@ public class CharacterPresetManager : MonoBehaviour
 
     private void Start()
     {
-        // Slot numbers are found by probing files from 0 upward and stopping at the first gap. If
-        // slot 1 is deleted while 0 and 2 exist, the next start sets nextSlotIndex to 1, so slot 2
-        // is neither listed nor counted until slot 1 is filled again.
+        // Slot numbers are read from the save file names, so a save above a deleted slot is still
+        // listed: with slots 0 and 2 present, nextSlotIndex becomes 3.
         nextSlotIndex = 0;
-        while (File.Exists(GetSaveFilePath(nextSlotIndex)))
+        foreach (string file in Directory.GetFiles(Application.persistentDataPath, $"{saveFilePrefix}_*.json"))
         {
-            nextSlotIndex++;
+            if (int.TryParse(Path.GetFileNameWithoutExtension(file).Substring(saveFilePrefix.Length + 1), out int slot))
+                nextSlotIndex = Mathf.Max(nextSlotIndex, slot + 1);
         }
 
         if (saveButtons != null)
@@ -479,9 +479,8 @@ public class CharacterPresetManager : MonoBehaviour
 
     private void LoadExistingSlotsToScrollView()
     {
-        // Only indices below nextSlotIndex are visited, so a save file above the first missing
-        // number never gets a slot here. The File.Exists check still matters because a file can be
-        // deleted after Start has run.
+        // Only indices below nextSlotIndex are visited. The File.Exists check skips the numbers of
+        // deleted slots, and a file can also be deleted after Start has run.
         for (int i = 0; i < nextSlotIndex; i++)
         {
             string filePath = GetSaveFilePath(i);

@@ -134,13 +134,16 @@ namespace AssemblyCSharp.Tests
         }
 
         [Fact]
-        public void StartListsDeveloperPresetsThenSavedSlotsAnEmptyOneWithNoName()
+        public void StartListsDeveloperPresetsThenSavedSlotsAnEmptyOneWithNoNameAndOnesAboveADeletedSlot()
         {
             Build();
             Play(3);
             SaveAs("A");
             SaveAs("B");
             SaveAs("C");
+            SaveAs("D");
+            Slot(3).Find("DeleteButton").GetComponent<Button>().onClick.Invoke();
+            deleteButton.onClick.Invoke();
             File.WriteAllText(manager.GetSaveFilePath(1), "");
             string folder = Application.persistentDataPath;
 
@@ -149,7 +152,7 @@ namespace AssemblyCSharp.Tests
             Application.persistentDataPath = folder;
             restarted.Build();
             restarted.Play(3);
-            Assert.Equal(new[] { "Dev", "A", "", "C" }, Enumerable.Range(0, restarted.content.transform.childCount).Select(restarted.SlotName));
+            Assert.Equal(new[] { "Dev", "A", "", "D" }, Enumerable.Range(0, restarted.content.transform.childCount).Select(restarted.SlotName));
             Assert.NotNull(restarted.Slot(3).GetComponent<Image>().sprite);
 
             restarted.s.bodySlider.value = 0.4f;
