@@ -170,7 +170,8 @@ public class ObjectToggler : MonoBehaviour
         if (!perCharacterVisibility.ContainsKey(currentCharacterIndex))
             InitializeVisibility(currentCharacterIndex);
 
-        // Objects of the previously selected outfit are not deactivated here.
+        // The previous outfit's objects are hidden, then the new outfit's stored state is applied.
+        HideAllForCharacter(currentCharacterIndex);
         RefreshOutfit(newOutfitIndex);
     }
 

@@ -208,6 +208,10 @@ namespace AssemblyCSharp.Tests
             s.toggler.ResetVisibilityForCurrentCharacter();
             Assert.True(s.outfitParts[0].activeSelf);
             Assert.Equal(Color.white, image.color);
+            s.outfitButtons[1].onClick.Invoke();
+            Assert.False(s.outfitParts[0].activeSelf);
+            s.outfitButtons[0].onClick.Invoke();
+            Assert.True(s.outfitParts[0].activeSelf);
         }
 
         [Fact]
