@@ -105,13 +105,14 @@ public class UISliderSoundPlayer : MonoBehaviour, ISliderEvaluator
     }
 
     /// <summary>
-    /// Clears only the flags; saved original clips and the AudioSource are left as they are.
+    /// Sets only the flags, from each slider's current value as Awake does; saved original clips
+    /// and the AudioSource are left as they are.
     /// </summary>
     public void ResetInternalState()
     {
         foreach (var pair in sliderAudioPairs)
         {
-            pair.isOverThreshold = false;
+            pair.isOverThreshold = pair.slider != null && pair.slider.value >= pair.threshold;
         }
     }
 

@@ -72,6 +72,7 @@ namespace AssemblyCSharp.Tests
             Play();
 
             slider.value = 0.6f;
+            player.ResetInternalState();
             slider.value = 0.7f;
             Assert.Same(sigh, source.clip);
             slider.value = 0.2f;
