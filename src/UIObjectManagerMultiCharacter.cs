@@ -134,9 +134,9 @@ public class UIObjectManagerMultiCharacter : MonoBehaviour
                 Debug.Log($"[UIObjMC] character changed: {lastObservedCharacterIndex} -> {current}");
             }
 
-            // The previous character's objects are hidden before the new index is stored. The new
+            // As in the start-up sweep, objects the new character does not list are hidden. The new
             // character's objects are left as they were until its buttons are clicked.
-            HideObjectsForCharacter(lastObservedCharacterIndex);
+            HideAllObjectsExcept(current);
             lastObservedCharacterIndex = current;
         }
     }

@@ -59,14 +59,15 @@ namespace AssemblyCSharp.Tests
             var otherShow = Button();
             var glasses = Go("Glasses");
             var otherGlasses = Go("OtherGlasses");
+            var sharedHat = Go("SharedHat");
             Add<UIObjectManagerMultiCharacter>().Set("baseCharacterSwitcher", s.switcher).Set("characterSettings", new[]
             {
                 new CharacterUIObjectSetting { characterIndex = 0, buttonObjectPairs = new[]
                 {
-                    new UIButtonObjectPair { buttons = new[] { show }, targetObjects = new[] { glasses }, showObjects = true },
+                    new UIButtonObjectPair { buttons = new[] { show }, targetObjects = new[] { glasses, sharedHat }, showObjects = true },
                     new UIButtonObjectPair { buttons = new[] { hide }, targetObjects = new[] { glasses }, showObjects = false },
                 } },
-                new CharacterUIObjectSetting { characterIndex = 1, buttonObjectPairs = new[] { new UIButtonObjectPair { buttons = new[] { otherShow }, targetObjects = new[] { otherGlasses }, showObjects = true } } },
+                new CharacterUIObjectSetting { characterIndex = 1, buttonObjectPairs = new[] { new UIButtonObjectPair { buttons = new[] { otherShow }, targetObjects = new[] { otherGlasses, sharedHat }, showObjects = true } } },
             });
             Play(2);
             Assert.True(glasses.activeSelf);
@@ -82,6 +83,7 @@ namespace AssemblyCSharp.Tests
             s.characterButtons[1].onClick.Invoke();
             Host.Step();
             Assert.False(glasses.activeSelf);
+            Assert.True(sharedHat.activeSelf);
             otherShow.onClick.Invoke();
             Assert.True(otherGlasses.activeSelf);
         }
