@@ -43,6 +43,9 @@ public class ExpressionController : MonoBehaviour, ISliderEvaluator
     
     private bool isEvaluationSuppressed = false;
     
+    // Startで登録したリスナー（OnDestroyで自分の分だけ解除するため、ペアと同じ添字で保持）
+    private UnityEngine.Events.UnityAction<float>[] sliderActions;
+    
     private void Start()
     {
         if (targetAnimator == null)
@@ -52,6 +55,7 @@ public class ExpressionController : MonoBehaviour, ISliderEvaluator
         
         if (sliderTriggerPairs != null)
         {
+            sliderActions = new UnityEngine.Events.UnityAction<float>[sliderTriggerPairs.Length];
             for (int i = 0; i < sliderTriggerPairs.Length; i++)
             {
                 int pairIndex = i;
@@ -59,9 +63,10 @@ public class ExpressionController : MonoBehaviour, ISliderEvaluator
                 
                 if (pair.slider != null)
                 {
-                    pair.slider.onValueChanged.AddListener((value) => {
+                    sliderActions[i] = (value) => {
                         OnSliderValueChanged(pairIndex, value);
-                    });
+                    };
+                    pair.slider.onValueChanged.AddListener(sliderActions[i]);
                     
                     // 初期状態の確認
                     pair.isAboveThreshold = pair.slider.value >= pair.threshold;
@@ -229,15 +234,14 @@ public class ExpressionController : MonoBehaviour, ISliderEvaluator
 
     private void OnDestroy()
     {
-        if (sliderTriggerPairs != null)
+        if (sliderActions != null)
         {
-            foreach (var pair in sliderTriggerPairs)
+            for (int i = 0; i < sliderActions.Length; i++)
             {
-                if (pair.slider != null)
+                if (sliderTriggerPairs[i].slider != null)
                 {
-                    // Removes every value-changed listener on these sliders, not only the ones
-                    // added in Start.
-                    pair.slider.onValueChanged.RemoveAllListeners();
+                    // Only the listener added in Start is removed; others on a shared slider stay.
+                    sliderTriggerPairs[i].slider.onValueChanged.RemoveListener(sliderActions[i]);
                 }
             }
         }

@@ -24,7 +24,12 @@ namespace AssemblyCSharp.Tests
         public void ExpressionTriggersOncePerCrossing()
         {
             Expression(0f);
+            var sharing = Add<ExpressionController>().Set("targetAnimator", animator).Set("sliderTriggerPairs", new[]
+            {
+                new SliderTriggerPair { slider = slider, threshold = 0.5f, triggerNameAbove = "Blush" },
+            });
             Play();
+            Object.Destroy(sharing);
 
             slider.value = 0.8f;
             Assert.True(animator.GetBool("Smile"));
