@@ -47,9 +47,8 @@ public class GameExitManager : MonoBehaviour
         {
             if (exitButton != null)
             {
-                // Removes every click listener on these buttons, including ones other components
-                // added.
-                exitButton.onClick.RemoveAllListeners();
+                // Only the listener added in Start is removed; others on these buttons stay.
+                exitButton.onClick.RemoveListener(ExitGame);
             }
         }
     }

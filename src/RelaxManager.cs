@@ -338,5 +338,17 @@ public class RelaxManager : MonoBehaviour
                 }
             }
         }
+
+        // リラックス度リセットボタンのリスナーをクリーンアップ
+        if (resetButtons != null)
+        {
+            foreach (var resetButton in resetButtons)
+            {
+                if (resetButton != null)
+                {
+                    resetButton.onClick.RemoveListener(ResetRelaxValue);
+                }
+            }
+        }
     }
 }

@@ -71,6 +71,9 @@ public class SliderResetManager : MonoBehaviour
     // キャッシュされた評価インターフェースのリスト
     private List<ISliderEvaluator> evaluators = new List<ISliderEvaluator>();
 
+    // 実行中のリセット処理（次のリセットで止め、抑制解除を最後のリセットに任せる）
+    private Coroutine resetCoroutine;
+
     private void Awake()
     {
         // 評価スクリプトをキャッシュ
@@ -119,9 +122,10 @@ public class SliderResetManager : MonoBehaviour
     /// </summary>
     private void OnResetButtonClicked(ButtonSliderResetPair pair)
     {
-        // Clicks in quick succession start parallel coroutines, and the first one to finish lifts
-        // suppression for all of them.
-        StartCoroutine(ResetWithSuppression(pair));
+        // A click during a running reset stops the earlier coroutine, so suppression is lifted only
+        // after the latest reset's frames.
+        if (resetCoroutine != null) StopCoroutine(resetCoroutine);
+        resetCoroutine = StartCoroutine(ResetWithSuppression(pair));
     }
 
     /// <summary>
