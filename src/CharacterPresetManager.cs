@@ -509,10 +509,8 @@ public class CharacterPresetManager : MonoBehaviour
     /// </summary>
     public void SaveToNextSlot(string characterName = "")
     {
-        // The loop skips past files that already exist, such as a higher slot left over above a
-        // gap, so a new save never overwrites one. With slots 0 and 2 present and nextSlotIndex at
-        // 1, the save goes to 1 and the counter moves on to 2, and the next save skips 2 and lands
-        // at 3.
+        // The loop skips past files that already exist, such as ones written after Start, so a new
+        // save never overwrites one.
         while (HasSaveData(nextSlotIndex))
             nextSlotIndex++;
         Save(nextSlotIndex, characterName);

@@ -35,7 +35,7 @@ public class CharacterUIObjectSetting
 
 /// <summary>
 /// Each button-object pair acts only while its owning character is the one currently selected;
-/// leaving that character hides all of its targets again.
+/// leaving that character hides its targets, except those the new character also lists.
 /// </summary>
 public class UIObjectManagerMultiCharacter : MonoBehaviour
 {
@@ -51,8 +51,8 @@ public class UIObjectManagerMultiCharacter : MonoBehaviour
     [SerializeField] private bool enableDebugLog = false;
 
     /// <summary>
-    /// int.MinValue means no character has been observed yet; any negative value is skipped by the
-    /// hide helpers, so nothing is hidden for it.
+    /// int.MinValue means no character has been observed yet; for a negative index
+    /// HideAllObjectsExcept keeps nothing.
     /// </summary>
     private int lastObservedCharacterIndex = int.MinValue;
 
@@ -185,33 +185,6 @@ public class UIObjectManagerMultiCharacter : MonoBehaviour
             if (obj != null)
             {
                 obj.SetActive(pair.showObjects);
-            }
-        }
-    }
-
-    private void HideObjectsForCharacter(int characterIndex)
-    {
-        // Negative indices, including the int.MinValue sentinel, hide nothing.
-        if (characterIndex < 0 || characterSettings == null)
-            return;
-
-        for (int settingIdx = 0; settingIdx < characterSettings.Length; settingIdx++)
-        {
-            CharacterUIObjectSetting setting = characterSettings[settingIdx];
-            if (setting == null || setting.characterIndex != characterIndex || setting.buttonObjectPairs == null)
-                continue;
-
-            for (int pairIdx = 0; pairIdx < setting.buttonObjectPairs.Length; pairIdx++)
-            {
-                UIButtonObjectPair pair = setting.buttonObjectPairs[pairIdx];
-                if (pair == null || pair.targetObjects == null)
-                    continue;
-
-                foreach (var obj in pair.targetObjects)
-                {
-                    if (obj != null)
-                        obj.SetActive(false);
-                }
             }
         }
     }
