@@ -108,14 +108,13 @@ public class AudioMixerVolumeController : MonoBehaviour
 
         // スライダーにリスナーを追加
         string paramName = setting.exposedParameterName;
-        // Locals captured per call so each slider's lambda keeps its own parameter name and key.
-        string key = prefsKey;
+        // Captured per call so each slider's lambda keeps its own parameter name and key.
         setting.volumeSlider.onValueChanged.AddListener((value) =>
         {
             ApplyVolume(paramName, value);
             if (autoSave)
             {
-                PlayerPrefs.SetFloat(key, value);
+                PlayerPrefs.SetFloat(prefsKey, value);
                 // Saves on every change event, so dragging a slider writes to disk many times.
                 PlayerPrefs.Save();
             }

@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 
 /// <summary>
-/// キャラクり切り替え対応の体勢・アクション制御
+/// キャラクター切り替え対応の体勢・アクション制御
 /// ボタンイベントから現在キャラクターのAnimatorを制御
 /// SetCurrentCharacterから受け取るキャラクターインデックスと連動
 /// </summary>
